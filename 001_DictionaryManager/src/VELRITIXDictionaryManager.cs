@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-using VELRITIXUtils;
+using KDMUtils;
 using System.Data.SQLite;
 using SevenZip;
 using KDMDBManager;
@@ -109,7 +109,7 @@ namespace DictionaryManager
         /// </summary>
         /// <param name="word">要查询的词条原词，所有字母都是小写</param>
         /// <returns>返回查询到的词条对象</returns>
-        public VELRITIXControls.Controls.WordItem GetWordInFullDict(string word, string origWord)
+        public KDMControls.Controls.WordItem GetWordInFullDict(string word, string origWord)
         {
             //获取单词完整的信息
             string sql = "SELECT id, Lang, Detail FROM FullDict WHERE lower(Lang)=@word";
@@ -129,7 +129,7 @@ namespace DictionaryManager
                 {
                     if (reader.Read())
                     {
-                        return new VELRITIXControls.Controls.WordItem
+                        return new KDMControls.Controls.WordItem
                         {
                             id = reader.GetInt32(0),
                             detail = DBManager.GetString(reader,2),

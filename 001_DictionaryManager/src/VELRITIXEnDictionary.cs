@@ -8,7 +8,7 @@ using System.Windows;
 
 using SevenZip;
 using KDMDBManager;
-using VELRITIXUtils;
+using KDMUtils;
 using System.Data.SQLite;
 
 namespace DictionaryManager
@@ -41,7 +41,7 @@ namespace DictionaryManager
                 {
                     while (reader.Read())
                     {
-                        lv.Items.Add(new VELRITIXControls.Controls.WordItem 
+                        lv.Items.Add(new KDMControls.Controls.WordItem 
                         {
                             id = reader.GetInt32(0),
                             word = reader.GetString(1),
@@ -61,7 +61,7 @@ namespace DictionaryManager
         /// dictionary is searched first, then the shared full dictionary, with the same word and
         /// stem.
         /// </summary>
-        public VELRITIXControls.Controls.WordItem GetItem(string lang)
+        public KDMControls.Controls.WordItem GetItem(string lang)
         {
             // A null lang throws here; it is not caught.
             string word = lang.ToLower().Trim();
@@ -72,7 +72,7 @@ namespace DictionaryManager
 
             string origWord = GetOrigWord(word);
 
-            VELRITIXControls.Controls.WordItem item = GetNormalItem(word, origWord);
+            KDMControls.Controls.WordItem item = GetNormalItem(word, origWord);
             if (item != null)
             {
                 return item;
@@ -157,7 +157,7 @@ namespace DictionaryManager
         /// </summary>
         /// <param name="word">要查询的词条原词，所有字母都是小写</param>
         /// <returns>返回查询到的词条对象</returns>
-        private VELRITIXControls.Controls.WordItem GetNormalItem(string word, string origWord)
+        private KDMControls.Controls.WordItem GetNormalItem(string word, string origWord)
         {
             //获取单词完整的信息
             string sql = string.Format("SELECT id, Lang, Detail FROM {0} WHERE lower(Lang)=@word", DictTable);
@@ -183,7 +183,7 @@ namespace DictionaryManager
                         // the same column as a plain string.
                         byte[] buf = DBManager.GetBytes(reader, 2);
                         string detail = Encoding.UTF8.GetString(SevenZipExtractor.ExtractBytes(buf));
-                        return new VELRITIXControls.Controls.WordItem
+                        return new KDMControls.Controls.WordItem
                         {
                             id = reader.GetInt32(0),
                             detail = detail,
@@ -204,7 +204,7 @@ namespace DictionaryManager
         /// 向词典中添加词条，如果已经存在，则询问是否更新词条
         /// </summary>
         /// <param name="item"></param>
-        public void AddItem(VELRITIXControls.Controls.WordItem item)
+        public void AddItem(KDMControls.Controls.WordItem item)
         {
             if (db_dict == null)
             {
@@ -213,7 +213,7 @@ namespace DictionaryManager
 
             // An existing entry is found through the same stem reduction, so adding "cats" can
             // match an existing "cat" and offer to overwrite it.
-            VELRITIXControls.Controls.WordItem wordItem = GetItem(item.word);
+            KDMControls.Controls.WordItem wordItem = GetItem(item.word);
             if (wordItem != null)
             {
                 item.id = wordItem.id;
@@ -246,7 +246,7 @@ namespace DictionaryManager
             }
         }
 
-        public void ModifyItem(VELRITIXControls.Controls.WordItem item)
+        public void ModifyItem(KDMControls.Controls.WordItem item)
         {
             string sql = string.Format("UPDATE {0} SET Lang=@word,Detail=@detail WHERE id=@id;", DictTable);
 
@@ -269,7 +269,7 @@ namespace DictionaryManager
         /// 删除词条
         /// </summary>
         /// <param name="item"></param>
-        public void DeleteItem(VELRITIXControls.Controls.WordItem item)
+        public void DeleteItem(KDMControls.Controls.WordItem item)
         {
             // The id is an int formatted straight into the SQL text; only DictTable comes from
             // elsewhere.

@@ -6,7 +6,7 @@ using System.Windows;
 
 using SevenZip;
 using KDMDBManager;
-using VELRITIXUtils;
+using KDMUtils;
 using System.Data.SQLite;
 
 
@@ -40,7 +40,7 @@ namespace DictionaryManager
                 {
                     while (reader.Read())
                     {
-                        lv.Items.Add(new VELRITIXControls.Controls.WordItem
+                        lv.Items.Add(new KDMControls.Controls.WordItem
                         {
                             id = reader.GetInt32(0),
                             word = reader.GetString(1),
@@ -55,7 +55,7 @@ namespace DictionaryManager
         }
 
 
-        public VELRITIXControls.Controls.WordItem GetItem(string lang)
+        public KDMControls.Controls.WordItem GetItem(string lang)
         {
             // Input is lowercased and trimmed, and a null lang throws. The query below compares
             // Lang case-sensitively, so stored entries have to be lowercase to match.
@@ -65,7 +65,7 @@ namespace DictionaryManager
                 return null;
             }
 
-            VELRITIXControls.Controls.WordItem item = GetNormalItem(word);
+            KDMControls.Controls.WordItem item = GetNormalItem(word);
             if (item != null)
             {
                 return item;
@@ -80,7 +80,7 @@ namespace DictionaryManager
         /// </summary>
         /// <param name="word">要查询的词条原词，所有字母都是小写</param>
         /// <returns>返回查询到的词条对象</returns>
-        private VELRITIXControls.Controls.WordItem GetNormalItem(string word)
+        private KDMControls.Controls.WordItem GetNormalItem(string word)
         {
             //获取单词完整的信息
             string sql = string.Format("SELECT id, PY, SY FROM {0} WHERE Lang=@word", DictTable);
@@ -94,7 +94,7 @@ namespace DictionaryManager
                         string sy = DBManager.GetString(reader,2);
                         // The detail shown is the PY value, a line break, then the SY value.
                         string detail = DBManager.GetString(reader, 1) + "\r\n" + sy;
-                        return new VELRITIXControls.Controls.WordItem
+                        return new KDMControls.Controls.WordItem
                         {
                             id = reader.GetInt32(0),
                             detail = detail,
@@ -115,7 +115,7 @@ namespace DictionaryManager
         /// 向词典中添加词条，如果已经存在，则询问是否更新词条
         /// </summary>
         /// <param name="item"></param>
-        public void AddItem(VELRITIXControls.Controls.WordItem item)
+        public void AddItem(KDMControls.Controls.WordItem item)
         {
             if (db_dict == null)
             {
@@ -123,7 +123,7 @@ namespace DictionaryManager
             }
 
             // The id is taken from an exact match, so an id of -1 on input means insert.
-            VELRITIXControls.Controls.WordItem wordItem = GetItem(item.word);
+            KDMControls.Controls.WordItem wordItem = GetItem(item.word);
             if (wordItem != null)
             {
                 item.id = wordItem.id;
@@ -155,7 +155,7 @@ namespace DictionaryManager
             }
         }
 
-        public void ModifyItem(VELRITIXControls.Controls.WordItem item)
+        public void ModifyItem(KDMControls.Controls.WordItem item)
         {
             string sql = string.Format("UPDATE {0} SET Lang=@word,Detail=@detail WHERE id=@id;", DictTable);
 
@@ -178,7 +178,7 @@ namespace DictionaryManager
         /// 删除词条
         /// </summary>
         /// <param name="item"></param>
-        public void DeleteItem(VELRITIXControls.Controls.WordItem item)
+        public void DeleteItem(KDMControls.Controls.WordItem item)
         {
             string sql = string.Format("DELETE FROM {0} WHERE id={1};", DictTable, item.id);
             try

@@ -7,7 +7,7 @@ using System.Data.SQLite;
 
 namespace UsersManager
 {
-    public class UserInfo
+    public partial class UserInfo
     {
         /** 用户名称 **/
         public string uname { get; set; }
