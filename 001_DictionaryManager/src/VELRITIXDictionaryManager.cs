@@ -33,10 +33,6 @@ namespace DictionaryManager
             }
         }
 
-        /// <summary>
-        /// Refresh appends to this list without clearing it, so calling it again duplicates every
-        /// entry.
-        /// </summary>
         public List<DictionaryInfo> DictLists = new List<DictionaryInfo>();
 
         private VELRITIXDictionaryManager()
@@ -47,6 +43,7 @@ namespace DictionaryManager
 
         public void Refresh()
         {
+            DictLists.Clear();
             // If the reader is null, the using block does not dispose it and the loop check skips
             // it.
             using (SQLiteDataReader reader = db_Dict.ExecuteReader("SELECT id,dict_name,lang_type,author,desc,thumbnail0,thumbnail1,back_end,back_end_width,back_end_height,back_end_left,back_end_top,book_width,book_height FROM Dictionary;"))
@@ -211,14 +208,10 @@ namespace DictionaryManager
         [PropertyEditorLibrary.SortOrder(200)]
         public string backened_image { get; set; }
 
-        /// <summary>
-        /// The descriptions on bleft and btop are swapped relative to their names; Refresh fills
-        /// bleft from back_end_left and btop from back_end_top.
-        /// </summary>
-        [System.ComponentModel.Description("背板上边位置")]
+        [System.ComponentModel.Description("背板左边位置")]
         public int bleft { get; set; }
 
-        [System.ComponentModel.Description("背板左边位置")]
+        [System.ComponentModel.Description("背板上边位置")]
         public int btop { get; set; }
 
         [System.ComponentModel.Description("背板宽度")]

@@ -96,9 +96,8 @@ namespace DictionaryManager
                 return result;
             }
             // Plural endings are stripped before the inflection endings are tried, so a word
-            // ending in "s" never reaches the "-ed/-ing/-er/-est" rule. Because alternation tries
-            // "s" first, "ies" and "ves" can never match here: "cities" gives "citie" and "wolves"
-            // gives "wolve", never "city" or "wolf".
+            // ending in "s" never reaches the "-ed/-ing/-er/-est" rule. The leftmost match wins, so
+            // "ies" and "ves" are found before "s": "cities" gives "city" and "wolves" gives "wolf".
             System.Text.RegularExpressions.Regex regx = new System.Text.RegularExpressions.Regex("s$|es$|ies$|ves$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             var m = regx.Match(word);
             if (m.Success)
@@ -121,8 +120,7 @@ namespace DictionaryManager
                 return word.Substring(0, word.Length - m.Value.Length) + last;
             }
 
-            // Like the plural rule, "ed" is tried before "ied", so "ied" never matches and
-            // "carried" becomes "carri" rather than "carry".
+            // As with the plural rule the leftmost match wins, so "carried" becomes "carry".
             System.Text.RegularExpressions.Regex regx2 = new System.Text.RegularExpressions.Regex("ed$|ied$|ing$|er$|est$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
             var m2 = regx2.Match(word);
             if (m2.Success)

@@ -59,11 +59,11 @@ namespace KDMDBManager
             QueryDict.Add("DeleteElementIB", "DELETE FROM Element WHERE pack='{0}';");
             QueryDict.Add("DeleteSearchIB", "DELETE FROM KeyWords WHERE book_id={0};");
             QueryDict.Add("DeleteScene", "DELETE FROM Scenes WHERE name='{0}';");
-            QueryDict.Add("DeleteUser", "");
+            QueryDict.Add("DeleteUser", "DELETE FROM User WHERE name=@name;");
             QueryDict.Add("DeleteBookMark", "");
             QueryDict.Add("DeleteBookTime", "DELETE FROM {0};");
             QueryDict.Add("UpdateScene", "");
-            QueryDict.Add("UpdateUser", "");
+            QueryDict.Add("UpdateUser", "UPDATE User SET role=@role,role_name=@role_name,advar=@advar WHERE name=@name;");
             QueryDict.Add("UpdateUserScene", "UPDATE User SET scene='{0}' WHERE name='{1}';");
             QueryDict.Add("UpdateUserState", "UPDATE User SET volume={0}, music_margin='{1}',music_volume={2} WHERE name='{3}';");
             QueryDict.Add("UpdateLogin", "UPDATE User SET last_login='{0}',new_user={1} WHERE name='{2}';");

@@ -14,8 +14,28 @@ namespace UsersManager
         {
         }
 
+        /// <summary>
+        /// Inserts the user and creates its book_mark and book_time tables; if the tables can't be
+        /// made, the row is removed again.
+        /// </summary>
         public static bool AddUser(UserInfo user)
         {
+            SQLiteParameter[] parameters = new SQLiteParameter[] { new SQLiteParameter("@name", user.uname), new SQLiteParameter("@advar", user.advar), new SQLiteParameter("@scene", user.scene), new SQLiteParameter("@role", user.role), new SQLiteParameter("@role_name", user.role_name), new SQLiteParameter("@book_mark", user.book_mark), new SQLiteParameter("@book_time", user.book_time), new SQLiteParameter("@last_login", user.last_login) };
+            if (!DBManager.ExecuteClientDB(DBManager.GetSQL("InsertUser"), parameters))
+            {
+                return false;
+            }
+            List<string> sqls = new List<string> {
+                "DROP TABLE IF EXISTS " + QuoteName(user.book_mark),
+                "DROP TABLE IF EXISTS " + QuoteName(user.book_time),
+                "CREATE TABLE " + QuoteName(user.book_mark) + "(id INTEGER PRIMARY KEY,name,book_id INTEGER,page_idx INTEGER);",
+                "CREATE TABLE " + QuoteName(user.book_time) + "(book INTEGER PRIMARY KEY,time1 TEXT, time2 TEXT,shell_type INTEGER DEFAULT 0, shell_position INTEGER DEFAULT -1,default_dict INTEGER DEFAULT 0);"
+            };
+            if (DBManager.ExecuteClientDB(sqls))
+            {
+                return true;
+            }
+            DBManager.ExecuteClientDB(DBManager.GetSQL("DeleteUser"), new SQLiteParameter[] { new SQLiteParameter("@name", user.uname) });
             return false;
         }
 
@@ -96,12 +116,17 @@ namespace UsersManager
 
         public static bool ModifyUser(UserInfo user)
         {
-            return false;
+            SQLiteParameter[] parameters = new SQLiteParameter[] { new SQLiteParameter("@name", user.uname), new SQLiteParameter("@role", user.role), new SQLiteParameter("@role_name", user.role_name), new SQLiteParameter("@advar", user.advar) };
+            return DBManager.ExecuteClientDB(DBManager.GetSQL("UpdateUser"), parameters);
         }
 
+        /// <summary>
+        /// Deletes the user's row, then drops its book_mark and book_time tables.
+        /// </summary>
         public static bool RemoveUser(UserInfo user)
         {
-            return false;
+            return DBManager.ExecuteClientDB(DBManager.GetSQL("DeleteUser"), new SQLiteParameter[] { new SQLiteParameter("@name", user.uname) })
+                && DBManager.ExecuteClientDB(new List<string> { "DROP TABLE " + QuoteName(user.book_mark), "DROP TABLE " + QuoteName(user.book_time) });
         }
 
         public static void RemoveBook(int book_id)
