@@ -41,7 +41,7 @@ namespace KDMTests
             DBOper dict = new DBOper(GlobleParam.DataPath + "Dictionary");
             dict.ExecuteNonQuery(File.ReadAllText(GlobleParam.DataPath + "Dictionary.sql"));
             dict.ExecuteNonQuery("INSERT INTO Dictionary(id,dict_name,lang_type,back_end_left,back_end_top) VALUES('en','English',0,5,7),('zh','Chinese',1,0,0);"
-                + "INSERT INTO IrregularWord(IrrWord,OrigWord) VALUES('went','go');"
+                + "INSERT INTO IrregularWord(IrrWord,OrigWord) VALUES('went','go'),('mice','mouse');"
                 + "INSERT INTO FullDict(Lang,Detail) VALUES('zebra','a striped horse'),('dog','full dog');");
 
             DBOper en = new DBOper(GlobleParam.DataPath + "en");
@@ -54,6 +54,7 @@ namespace KDMTests
                     new SQLiteParameter("@detail", Lzma(word + " 释义"))
                 });
             }
+            en.ExecuteNonQuery("INSERT INTO Dict(Lang,Detail) VALUES('mouse',@detail);", new[] { new SQLiteParameter("@detail", Lzma("mouse 释义", true)) });
         }
 
         private static void Run(System.Func<List<string>, bool> execute, string schema, params string[] rows)
@@ -63,12 +64,12 @@ namespace KDMTests
             Assert.True(execute(sqls));
         }
 
-        /// <summary>LZMA data as the dictionaries store it: properties, 8-byte length, stream.</summary>
-        public static byte[] Lzma(string text)
+        /// <summary>LZMA data as the dictionaries store it: properties, 8-byte length, stream (with an end marker if asked).</summary>
+        public static byte[] Lzma(string text, bool endMarker = false)
         {
             byte[] data = Encoding.UTF8.GetBytes(text);
             MemoryStream body = new MemoryStream();
-            LzmaStream encoder = new LzmaStream(new LzmaEncoderProperties(), false, body);
+            LzmaStream encoder = new LzmaStream(new LzmaEncoderProperties(endMarker), false, body);
             encoder.Write(data, 0, data.Length);
             encoder.Close();
 

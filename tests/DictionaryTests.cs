@@ -39,6 +39,7 @@ namespace KDMTests
         [InlineData("carried", "carry")]
         [InlineData("hoped", "hope")]
         [InlineData("went", "go")]
+        [InlineData("mice", "mouse")]
         public void D2_InflectedAndIrregularFormsReachTheirEntry(string word, string entry)
         {
             var item = VELRITIXDictionaryManager.Instance.GetDictionary("en").GetItem(word);

@@ -53,6 +53,7 @@ namespace UsersManager
                     {
                         string str2 = GlobleParam.APP_PATH + @"Medias\Advar\" + Guid.NewGuid().ToString() + Path.GetExtension(fileName);
                         this.imgAdvar.Source = image;
+                        Directory.CreateDirectory(Path.GetDirectoryName(str2));
                         File.Copy(fileName, str2);
                         if (selectedItem != null)
                         {

@@ -82,6 +82,7 @@ namespace UsersManager
                     imgAdvar.Source = pic;
 
                     //把图片拷贝到目录下
+                    Directory.CreateDirectory(Path.GetDirectoryName(path));
                     File.Copy(file, path);
 
                     //修改表中的数据

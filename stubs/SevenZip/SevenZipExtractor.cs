@@ -59,10 +59,9 @@ namespace SevenZip
         {
             byte[] properties = ReadExactly(inStream, 5);
             long outSize = BitConverter.ToInt64(ReadExactly(inStream, 8), 0);
-            using (LzmaStream lzma = new LzmaStream(properties, inStream, inLength - 13, outSize))
-            {
-                lzma.CopyTo(outStream);
-            }
+            Decoder decoder = new Decoder();
+            decoder.SetDecoderProperties(properties);
+            decoder.Code(inStream, outStream, inLength - 13, outSize, null);
         }
 
         private static byte[] ReadExactly(Stream stream, int count)
