@@ -26,6 +26,7 @@ namespace KDMTests
         [Fact]
         public void U1_UserListSortedWithDefaultsAndTTSHandedOn()
         {
+            UserManager.CurrentUser = null;
             List<UserInfo> users = UserManager.GetUserList(true);
 
             List<string> names = users.ConvertAll(u => u.uname);
@@ -63,6 +64,8 @@ namespace KDMTests
             Assert.NotEqual(new[] { "" }, Column("SELECT ifnull(last_login,'') FROM User WHERE name='alice';"));
             Assert.Equal(new[] { "0" }, Column("SELECT new_user FROM User WHERE name='alice';"));
             Assert.True(UserManager.Login("bob", "pw1"));
+            Assert.Equal(1, GlobleParam.GetValue("tts_rate"));
+            Assert.Equal(50, MessageListener.Instance.TTSVolume);
         }
 
         [Fact]

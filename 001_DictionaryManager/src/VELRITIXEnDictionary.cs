@@ -44,14 +44,15 @@ namespace DictionaryManager
                         lv.Items.Add(new KDMControls.Controls.WordItem 
                         {
                             id = reader.GetInt32(0),
-                            word = reader.GetString(1),
-                            detail = reader.GetString(2)
+                            word = DBManager.GetString(reader, 1),
+                            detail = Encoding.UTF8.GetString(SevenZipExtractor.ExtractBytes(DBManager.GetBytes(reader, 2)))
                         });
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show("读取词条失败：" + ex.Message);
             }
         }
 
@@ -177,8 +178,7 @@ namespace DictionaryManager
                 {
                     if (reader.Read())
                     {
-                        // Detail is stored 7-Zip compressed and read back as UTF-8. FillList reads
-                        // the same column as a plain string.
+                        // Detail is stored 7-Zip compressed and read back as UTF-8.
                         byte[] buf = DBManager.GetBytes(reader, 2);
                         string detail = Encoding.UTF8.GetString(SevenZipExtractor.ExtractBytes(buf));
                         return new KDMControls.Controls.WordItem
@@ -190,8 +190,9 @@ namespace DictionaryManager
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                KDMLogger.Instance.Error("查询词条失败：" + ex.Message);
             }
 
             return null;
@@ -209,9 +210,9 @@ namespace DictionaryManager
                 return;
             }
 
-            // An existing entry is found through the same stem reduction, so adding "cats" can
-            // match an existing "cat" and offer to overwrite it.
-            KDMControls.Controls.WordItem wordItem = GetItem(item.word);
+            // Only an entry of this dictionary with the same word counts as existing; stems and
+            // the full dictionary are not searched, so adding "cats" leaves "cat" alone.
+            KDMControls.Controls.WordItem wordItem = GetNormalItem(item.word.ToLower().Trim(), null);
             if (wordItem != null)
             {
                 item.id = wordItem.id;
@@ -227,7 +228,7 @@ namespace DictionaryManager
                     db_dict.ExecuteNonQuery(sql, new SQLiteParameter[]
                     {
                         new SQLiteParameter("@word", item.word),
-                        new SQLiteParameter("@detail", item.detail)
+                        new SQLiteParameter("@detail", SevenZipCompressor.CompressBytes(Encoding.UTF8.GetBytes(item.detail)))
                     });
                 }
                 catch (Exception ex)
@@ -253,7 +254,7 @@ namespace DictionaryManager
                 db_dict.ExecuteNonQuery(sql, new SQLiteParameter[]
                 {
                     new SQLiteParameter("@word", item.word),
-                    new SQLiteParameter("@detail", item.detail),
+                    new SQLiteParameter("@detail", SevenZipCompressor.CompressBytes(Encoding.UTF8.GetBytes(item.detail))),
                     new SQLiteParameter("@id", item.id)
                 });
             }

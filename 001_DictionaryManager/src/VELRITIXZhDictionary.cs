@@ -43,14 +43,15 @@ namespace DictionaryManager
                         lv.Items.Add(new KDMControls.Controls.WordItem
                         {
                             id = reader.GetInt32(0),
-                            word = reader.GetString(1),
-                            detail = reader.GetString(2)
+                            word = DBManager.GetString(reader, 1),
+                            detail = DBManager.GetString(reader, 2)
                         });
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show("读取词条失败：" + ex.Message);
             }
         }
 
@@ -83,7 +84,7 @@ namespace DictionaryManager
         private KDMControls.Controls.WordItem GetNormalItem(string word)
         {
             //获取单词完整的信息
-            string sql = string.Format("SELECT id, PY, SY FROM {0} WHERE Lang=@word", DictTable);
+            string sql = string.Format("SELECT id, Lang, Detail FROM {0} WHERE Lang=@word", DictTable);
 
             try
             {
@@ -91,9 +92,7 @@ namespace DictionaryManager
                 {
                     if (reader.Read())
                     {
-                        string sy = DBManager.GetString(reader,2);
-                        // The detail shown is the PY value, a line break, then the SY value.
-                        string detail = DBManager.GetString(reader, 1) + "\r\n" + sy;
+                        string detail = DBManager.GetString(reader, 2);
                         return new KDMControls.Controls.WordItem
                         {
                             id = reader.GetInt32(0),
@@ -103,8 +102,9 @@ namespace DictionaryManager
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                KDMLogger.Instance.Error("查询词条失败：" + ex.Message);
             }
 
             return null;

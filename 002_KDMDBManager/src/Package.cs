@@ -189,7 +189,7 @@ namespace KDMDBManager
                 Cursor cursor = new Cursor(ms);
                 if (cursor != null)
                 {
-                    CursorValues.Add(name, cursor);
+                    CursorValues[name] = cursor;
                     return;
                 }
 
@@ -235,16 +235,17 @@ namespace KDMDBManager
         {
             try
             {
-                SevenZipExtractor szip = new SevenZipExtractor(pack_name, "PACKAGE_PASSWORD_PLACEHOLDER");
-                MemoryStream ms = new MemoryStream();
-                szip.ExtractFile(path, ms);
-                ms.Position = 0;
-                szip.Dispose();
-                return ms;
+                using (SevenZipExtractor szip = new SevenZipExtractor(pack_name, "PACKAGE_PASSWORD_PLACEHOLDER"))
+                {
+                    MemoryStream ms = new MemoryStream();
+                    szip.ExtractFile(path, ms);
+                    ms.Position = 0;
+                    return ms;
+                }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                KDMLogger.Instance.Error("加载数据发生错误：" + ex.Message);
             }
             return null;
         }

@@ -31,6 +31,7 @@ namespace UsersManager
                     new SQLiteParameter("@pwd", KDMUtil.GetMd5Hash(NewPwd.Password)),
                     new SQLiteParameter("@name", user.uname)
                 });
+                user.pwd = KDMUtil.GetMd5Hash(NewPwd.Password);
                 Close();
                 KDMTextHint.Instance.ShowHint("修改密码成功", 30, 200, Colors.Green);   
             }

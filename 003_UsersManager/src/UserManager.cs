@@ -79,12 +79,17 @@ namespace UsersManager
                         music_volume = DBManager.GetFloat(reader, 12),
                         new_user = DBManager.GetInt(reader, 14)
                     };
-                    GlobleParam.AddValue("TTSSpeecher_zh", DBManager.GetString(reader, 11));
-                    GlobleParam.AddValue("TTSSpeecher_en", DBManager.GetString(reader, 13));
-                    GlobleParam.AddValue("UserTTSUI", DBManager.GetInt(reader, 15));
-                    MessageListener.Instance.SetTTSProperty(DBManager.GetInt(reader, 17), DBManager.GetInt(reader, 16));
-                    GlobleParam.AddValue("tts_rate", DBManager.GetInt(reader, 16));
-                    GlobleParam.AddValue("tts_volume", DBManager.GetInt(reader, 17));
+                    // Before a login every row hands on its settings and the last one stays;
+                    // afterwards only the logged-in user's row does.
+                    if ((CurrentUser == null) || (CurrentUser.uname == item.uname))
+                    {
+                        GlobleParam.AddValue("TTSSpeecher_zh", DBManager.GetString(reader, 11));
+                        GlobleParam.AddValue("TTSSpeecher_en", DBManager.GetString(reader, 13));
+                        GlobleParam.AddValue("UserTTSUI", DBManager.GetInt(reader, 15));
+                        MessageListener.Instance.SetTTSProperty(DBManager.GetInt(reader, 17), DBManager.GetInt(reader, 16));
+                        GlobleParam.AddValue("tts_rate", DBManager.GetInt(reader, 16));
+                        GlobleParam.AddValue("tts_volume", DBManager.GetInt(reader, 17));
+                    }
                     if (string.IsNullOrEmpty(item.role_name))
                     {
                         item.role_name = item.uname;
@@ -109,6 +114,9 @@ namespace UsersManager
                 CurrentUser = user;
                 string sql = string.Format(DBManager.GetSQL("UpdateLogin"), DateTime.Now, 0, user.uname);
                 DBManager.ExecuteClientDB(sql);
+                // Reloading hands on this user's speech settings.
+                Init();
+                CurrentUser = FindUser(uname);
                 return true;
             }
             return false;

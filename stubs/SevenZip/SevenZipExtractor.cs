@@ -59,6 +59,11 @@ namespace SevenZip
         {
             byte[] properties = ReadExactly(inStream, 5);
             long outSize = BitConverter.ToInt64(ReadExactly(inStream, 8), 0);
+            if (outSize == 0)
+            {
+                // SharpCompress would take a zero length as unknown and look for an end marker.
+                return;
+            }
             Decoder decoder = new Decoder();
             decoder.SetDecoderProperties(properties);
             decoder.Code(inStream, outStream, inLength - 13, outSize, null);
