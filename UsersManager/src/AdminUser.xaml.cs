@@ -51,13 +51,13 @@ namespace UsersManager
                     ImageSource image = Package.GetImage(fileName);
                     if (image != null)
                     {
-                        string str2 = GlobleParam.APP_PATH + @"Medias\Advar\" + Guid.NewGuid().ToString() + Path.GetExtension(fileName);
+                        string advarPath = GlobleParam.APP_PATH + @"Medias\Advar\" + Guid.NewGuid().ToString() + Path.GetExtension(fileName);
                         this.imgAdvar.Source = image;
-                        Directory.CreateDirectory(Path.GetDirectoryName(str2));
-                        File.Copy(fileName, str2);
+                        Directory.CreateDirectory(Path.GetDirectoryName(advarPath));
+                        File.Copy(fileName, advarPath);
                         if (selectedItem != null)
                         {
-                            SQLiteParameter[] parameters = new SQLiteParameter[] { new SQLiteParameter("@advar", str2), new SQLiteParameter("@name", selectedItem.uname) };
+                            SQLiteParameter[] parameters = new SQLiteParameter[] { new SQLiteParameter("@advar", advarPath), new SQLiteParameter("@name", selectedItem.uname) };
                             DBManager.ExecuteClientDB("UPDATE User SET advar=@advar WHERE name=@name;", parameters);
                         }
                     }
@@ -76,11 +76,11 @@ namespace UsersManager
             UserInfo selectedItem = (UserInfo) this.ListUsers.SelectedItem;
             if (selectedItem != null)
             {
-                string sQL = "UPDATE User SET role=@role,role_name=@role_name WHERE name=@name;";
+                string sql = "UPDATE User SET role=@role,role_name=@role_name WHERE name=@name;";
                 try
                 {
-                    SQLiteParameter[] parameters = new SQLiteParameter[] { new SQLiteParameter("@name", (selectedItem.uname)), new SQLiteParameter("@role", (this.cmbRole.Text)), new SQLiteParameter("@role_name", (this.txtRoleName.Text)) };
-                    DBManager.ExecuteClientDB(sQL, parameters);
+                    SQLiteParameter[] parameters = new SQLiteParameter[] { new SQLiteParameter("@name", selectedItem.uname), new SQLiteParameter("@role", this.cmbRole.Text), new SQLiteParameter("@role_name", this.txtRoleName.Text) };
+                    DBManager.ExecuteClientDB(sql, parameters);
                     this.CheckCatalog(selectedItem);
                 }
                 catch (Exception exception)
@@ -121,7 +121,7 @@ namespace UsersManager
                 }
                 else if (root.IsChecked.HasValue && root.IsChecked.Value)
                 {
-                    sqls.Add(string.Format(DBManager.GetSQL("InsertBookTime"), new object[] { user.book_time, root.Cat.id, root.Cat.shell_type, root.Cat.shell_position, root.Cat.time1, root.Cat.time2, root.Cat.default_dict }));
+                    sqls.Add(string.Format(DBManager.GetSQL("InsertBookTime"), user.book_time, root.Cat.id, root.Cat.shell_type, root.Cat.shell_position, root.Cat.time1, root.Cat.time2, root.Cat.default_dict));
                 }
             }
         }
@@ -207,9 +207,9 @@ namespace UsersManager
                         }
                         catch (Exception)
                         {
-                            string str = string.Format("删除用户{0}失败！", selectedItem.uname);
-                            KDMLogger.Instance.Error(str);
-                            KDMTextHint.Instance.ShowHint(str, 20, 220, System.Windows.Media.Colors.Red);
+                            string message = string.Format("删除用户{0}失败！", selectedItem.uname);
+                            KDMLogger.Instance.Error(message);
+                            KDMTextHint.Instance.ShowHint(message, 20, 220, System.Windows.Media.Colors.Red);
                         }
                         this.Refresh();
                     }
@@ -306,8 +306,8 @@ namespace UsersManager
             UserInfo selectedItem = (UserInfo) this.ListUsers.SelectedItem;
             if (selectedItem != null)
             {
-                ComboBoxItem selectedItem2 = (ComboBoxItem) this.cmbRole.SelectedItem;
-                if (((selectedItem != null) && (selectedItem.role == "管理员")) && ((selectedItem2.Content.ToString() != "管理员") && !this.CanModifyOrDelete(selectedItem)))
+                ComboBoxItem selectedRole = (ComboBoxItem) this.cmbRole.SelectedItem;
+                if (((selectedItem != null) && (selectedItem.role == "管理员")) && ((selectedRole.Content.ToString() != "管理员") && !this.CanModifyOrDelete(selectedItem)))
                 {
                     this.cmbRole.SelectedValue = "管理员";
                 }
