@@ -79,13 +79,7 @@ namespace DictionaryManager
                 return item;
             }
 
-            item = VELRITIXDictionaryManager.Instance.GetWordInFullDict(word, origWord);
-            if (item != null)
-            {
-                return item;
-            }
-
-            return null;
+            return VELRITIXDictionaryManager.Instance.GetWordInFullDict(word, origWord);
         }
 
         private string GetOrigWord(string word)
@@ -179,12 +173,10 @@ namespace DictionaryManager
                     if (reader.Read())
                     {
                         // Detail is stored 7-Zip compressed and read back as UTF-8.
-                        byte[] buf = DBManager.GetBytes(reader, 2);
-                        string detail = Encoding.UTF8.GetString(SevenZipExtractor.ExtractBytes(buf));
                         return new KDMControls.Controls.WordItem
                         {
                             id = reader.GetInt32(0),
-                            detail = detail,
+                            detail = Encoding.UTF8.GetString(SevenZipExtractor.ExtractBytes(DBManager.GetBytes(reader, 2))),
                             word = reader.GetString(1)
                         };
                     }

@@ -66,14 +66,7 @@ namespace DictionaryManager
                 return null;
             }
 
-            KDMControls.Controls.WordItem item = GetNormalItem(word);
-            if (item != null)
-            {
-                return item;
-            }
-
-           
-            return null;
+            return GetNormalItem(word);
         }
 
         /// <summary>
@@ -92,11 +85,10 @@ namespace DictionaryManager
                 {
                     if (reader.Read())
                     {
-                        string detail = DBManager.GetString(reader, 2);
                         return new KDMControls.Controls.WordItem
                         {
                             id = reader.GetInt32(0),
-                            detail = detail,
+                            detail = DBManager.GetString(reader, 2),
                             word = word
                         };
                     }

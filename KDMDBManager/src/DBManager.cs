@@ -95,8 +95,7 @@ namespace KDMDBManager
         {
             if (QueryDict.ContainsKey(name))
             {
-                string sql = QueryDict[name];
-                return sql;
+                return QueryDict[name];
             }
 
             KDMLogger.Instance.Error(string.Format("查询数据库无对应查询语句: {0}", name));
@@ -386,9 +385,7 @@ namespace KDMDBManager
                 // Read the bytes into buffer and retain the number of bytes returned.
                 while ((bytesRead = reader.GetBytes(idx, fieldOffset, buffer, 0, buffer.Length)) > 0)
                 {
-                    byte[] temp = new byte[bytesRead];
-                    Buffer.BlockCopy(buffer, 0, temp, 0, (int)bytesRead);
-                    stream.Write(temp, 0, temp.Length);
+                    stream.Write(buffer, 0, (int)bytesRead);
                     
                     fieldOffset += bytesRead;
                 }

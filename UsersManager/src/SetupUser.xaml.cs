@@ -29,8 +29,7 @@ namespace UsersManager
 
         private void btnPassword_Click(object sender, RoutedEventArgs e)
         {
-            ModifyPassword mp = new ModifyPassword(UsersManager.UserManager.CurrentUser);
-            mp.ShowDialog();
+            new ModifyPassword(UserManager.CurrentUser).ShowDialog();
         }
 
         /// <summary>

@@ -143,8 +143,7 @@ namespace UsersManager
                         cat.name = KDMDBManager.DBManager.GetString(reader, 1);
                         cat.IsLib = false;//图书
 
-                        CatalogViewModel vm = new CatalogViewModel(cat);
-                        parent.Children.Add(vm);
+                        parent.Children.Add(new CatalogViewModel(cat));
                     }
                     
                 }

@@ -97,8 +97,7 @@ namespace UsersManager
                     UserLists.Add(item);
                 }
             }
-            UserInfoComparer comparer = new UserInfoComparer();
-            UserLists.Sort(comparer);
+            UserLists.Sort(new UserInfoComparer());
         }
 
         public static bool IsValidateUser(UserInfo user, string pwd)
